@@ -60,6 +60,30 @@ namespace mach_plugin
             base.Dispose(disposing);
         }
 
+        private void bgWorkerInfo_DoWork(object sender, DoWorkEventArgs e)
+        {
+            System.Net.Sockets.UdpClient udpClient = new System.Net.Sockets.UdpClient();
+            try
+            {
+                udpClient.Client.ReceiveTimeout = 2000;
+                System.Net.IPEndPoint destino = new System.Net.IPEndPoint(System.Net.IPAddress.Parse((string)e.Argument), 7000);
+                System.Net.IPEndPoint endpointRemoto = new System.Net.IPEndPoint(System.Net.IPAddress.Any, 0);
+
+                byte[] infoCmd = System.Text.Encoding.ASCII.GetBytes("INFO");
+                udpClient.Send(infoCmd, infoCmd.Length, destino);
+                byte[] data = udpClient.Receive(ref endpointRemoto);
+                e.Result = System.Text.Encoding.ASCII.GetString(data);
+            }
+            catch (Exception)
+            {
+                e.Result = "Placa nao respondeu.";
+            }
+            finally
+            {
+                udpClient.Close();
+            }
+        }
+
         private void bgWorkerInfo_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             if (e.Result != null)

@@ -1,0 +1,17 @@
+/// <summary>
+/// Destructors of the native values left from the C++/CLI origin.
+/// The plug-in keeps no native storage behind them, so each one
+/// returns the value it is handed to its empty state.
+/// </summary>
+internal static unsafe class Module1
+{
+    internal static void agr(ATL.NativeHandle* handle)
+    {
+        *handle = default(ATL.NativeHandle);
+    }
+
+    internal static void als(std.NativeBuffer* buffer)
+    {
+        *buffer = default(std.NativeBuffer);
+    }
+}
