@@ -33,6 +33,7 @@ namespace mach_plugin
         public PlugInControlDialog()
         {
             InitializeComponent();
+            if (MachGlobals.Config != null) this.Address.Text = MachGlobals.Config.dev_ip_address;
 
             this.lblSysInfo = new System.Windows.Forms.Label();
             this.lblSysInfo.AutoSize = true;
