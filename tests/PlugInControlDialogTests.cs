@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -37,16 +38,19 @@ public class PlugInControlDialogTests
     public void FirmwareForThisBoardIsWrittenToItsFlash()
     {
         byte[] firmware = Firmware("ABC123", 3000);
-        Assert.Equal(new[] { "Sucesso" }, Update("ABC123", firmware, new byte[0]));
-        Assert.Equal(firmware.Skip(32), File.ReadAllBytes(flashFile));
+        string flash = Path.GetTempFileName();
+        Assert.Equal(new[] { "Sucesso" }, Update(firmware, flash));
+        Assert.Equal(firmware.Skip(32), File.ReadAllBytes(flash));
     }
 
     [Fact]
     public void FirmwareForAnotherSerialIsRefusedAndTheFlashKept()
     {
         byte[] old = Encoding.ASCII.GetBytes("firmware antigo");
-        Assert.Equal(new[] { "Firmware Recusado" }, Update("ABC123", Firmware("XYZ999", 3000), old));
-        Assert.Equal(old, File.ReadAllBytes(flashFile));
+        string flash = Path.GetTempFileName();
+        File.WriteAllBytes(flash, old);
+        Assert.Equal(new[] { "Firmware Recusado" }, Update(Firmware("XYZ999", 3000), flash));
+        Assert.Equal(old, File.ReadAllBytes(flash));
     }
 
     [Fact]
@@ -56,9 +60,10 @@ public class PlugInControlDialogTests
         File.WriteAllBytes(file, Firmware("ABC123", 100 - 32));
         Plugin.InitControl(Ui.Profile());
         UdpClient listener = new UdpClient(new IPEndPoint(IPAddress.Loopback, 7000));
+        listener.Client.ReceiveTimeout = 2000;
         try
         {
-            System.Collections.Generic.List<string> captions = Ui.Drive(Plugin.PlugInControl, dialog => Click(dialog, file));
+            List<string> captions = Ui.Drive(Plugin.PlugInControl, dialog => Click(dialog, file));
             IPEndPoint remetente = null;
             Assert.Equal("INFO", Encoding.ASCII.GetString(listener.Receive(ref remetente)));
             Assert.Equal(0, listener.Available);
@@ -70,16 +75,13 @@ public class PlugInControlDialogTests
         }
     }
 
-    string flashFile;
-
-    System.Collections.Generic.List<string> Update(string serial, byte[] firmware, byte[] flash)
+    /// <summary>ATUALIZAR FIRMWARE with firmware, against the board ABC123 keeping its flash in flash.</summary>
+    static List<string> Update(byte[] firmware, string flash)
     {
         string file = Path.GetTempFileName();
         File.WriteAllBytes(file, firmware);
-        flashFile = Path.GetTempFileName();
-        File.WriteAllBytes(flashFile, flash);
         Plugin.InitControl(Ui.Profile());
-        Process board = Ui.Board(serial, flashFile);
+        Process board = Ui.Board("ABC123", flash);
         try
         {
             return Ui.Drive(Plugin.PlugInControl, dialog => Click(dialog, file));
