@@ -4,6 +4,7 @@ using System.Text;
 using System.Xml;
 using System.IO;
 using System.Collections.Specialized;
+using System.Globalization;
 
 
 public class XMLNetProfile
@@ -46,12 +47,12 @@ public class XMLNetProfile
     public bool Load()
     {
         bool pResult = true;
-		XmlException exception = null;
+		Exception exception = null;
 
 		try {
 			profileDocument.Load(profileFileSpec);
 		}
-		catch (XmlException e) {
+		catch (Exception e) when (e is XmlException || e is IOException) {
 			exception = e;
 			System.Windows.Forms.MessageBox.Show(
 				"Warning - " + exception.Message, "XMLNetProfile");
@@ -71,7 +72,7 @@ public class XMLNetProfile
 
 		try {
 			pXmlTextWriter = new XmlTextWriter(profileFileSpec,
-				System.Text.Encoding.ASCII);
+				new System.Text.UTF8Encoding(false));
 			pXmlTextWriter.Formatting = Formatting.Indented;
 			profileDocument.WriteContentTo(pXmlTextWriter);
 			pXmlTextWriter.Close();
@@ -122,8 +123,8 @@ public class XMLNetProfile
 		XmlNode pXmlNode = null; // init XmlNode
 		pXmlNode = FindEntry(entry); // Locate matching setting.
 		int pResult = defaultValue; // Prime for not found.
-		if (pXmlNode != null)
-			pResult = Convert.ToInt32(pXmlNode.InnerText);
+		if (pXmlNode != null && !int.TryParse(pXmlNode.InnerText, out pResult))
+			pResult = defaultValue;
 		return pResult;
 	}
     public int ReadInt(string entry)
@@ -144,8 +145,9 @@ public class XMLNetProfile
 		XmlNode pXmlNode = null; // init XmlNode.
 		pXmlNode = FindEntry(entry); // Locate matching setting.
 		double pResult = defaultValue; // Prime for not found.
-		if (pXmlNode != null)
-			pResult = Convert.ToDouble(pXmlNode.InnerText);
+		if (pXmlNode != null && !double.TryParse(pXmlNode.InnerText,
+				NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out pResult))
+			pResult = defaultValue;
 		return pResult;
 	}
     public double ReadDouble(string entry)
@@ -206,7 +208,7 @@ public class XMLNetProfile
 	/// <param name="value">Setting value</param>
 	public void WriteDouble(string entry, double value) {
 		double pDouble = value;
-		WriteString(entry, pDouble.ToString());
+		WriteString(entry, pDouble.ToString(CultureInfo.InvariantCulture));
 	}
 	/// <summary>
 	/// Strings are the foundational datatype in XML profiles;

@@ -12,6 +12,7 @@ public class XMLNetProfileTests
         profile.WriteInt("eixos/x", 3);
         profile.WriteDouble("eixos/passo", 0.5);
         profile.WriteBool("debug_mode", true);
+        profile.WriteString("pasta", "C:\\Usuários\\joão");
         Assert.True(profile.Save());
 
         XMLNetProfile loaded = new XMLNetProfile(file, "mach_plugin", true);
@@ -20,6 +21,7 @@ public class XMLNetProfileTests
         Assert.Equal(3, loaded.ReadInt("eixos/x"));
         Assert.Equal(0.5, loaded.ReadDouble("eixos/passo"));
         Assert.True(loaded.ReadBool("debug_mode"));
+        Assert.Equal("C:\\Usuários\\joão", loaded.ReadString("pasta"));
     }
 
     [Fact]
@@ -37,5 +39,18 @@ public class XMLNetProfileTests
         Assert.Equal("nenhum", simple.ReadString("a/c", "nenhum"));
         Assert.Equal(7, simple.ReadInt("c", 7));
         Assert.False(simple.ReadBool("c"));
+    }
+
+    [Fact]
+    public void AMissingFileIsNotLoadedAndAnEntryThatIsNoNumberGivesTheDefault()
+    {
+        XMLNetProfile profile = new XMLNetProfile(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()), "mach_plugin", true);
+        bool loaded = true;
+        Assert.Equal(new[] { "XMLNetProfile" }, Ui.Drive(() => loaded = profile.Load(), null));
+        Assert.False(loaded);
+
+        profile.WriteString("eixos/x", "tres");
+        Assert.Equal(7, profile.ReadInt("eixos/x", 7));
+        Assert.Equal(0.5, profile.ReadDouble("eixos/x", 0.5));
     }
 }
