@@ -230,6 +230,7 @@ namespace mach_plugin
 
             if (ofd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
+                System.Net.Sockets.UdpClient udpClient = null;
                 try
                 {
                     atualizar.Enabled = false;
@@ -248,7 +249,7 @@ namespace mach_plugin
                         byte[] data = null;
                         string resposta = null;
 
-                        System.Net.Sockets.UdpClient udpClient = new System.Net.Sockets.UdpClient();
+                        udpClient = new System.Net.Sockets.UdpClient();
                         udpClient.Client.ReceiveTimeout = 2000;
                         System.Net.IPEndPoint destino = new System.Net.IPEndPoint(System.Net.IPAddress.Parse(this.Address.Text), 7000);
                         System.Net.IPEndPoint endpointRemoto = new System.Net.IPEndPoint(System.Net.IPAddress.Any, 0);
@@ -403,6 +404,10 @@ namespace mach_plugin
                     progressBar1.Visible = false;
                     System.Windows.Forms.MessageBox.Show("Erro de Conexao: Verifique o cabo de rede.\n" + ex.Message, "Erro", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
                     atualizar.Enabled = true;
+                }
+                finally
+                {
+                    if (udpClient != null) udpClient.Close();
                 }
             }
         }
