@@ -5,12 +5,12 @@
 /// </summary>
 internal static unsafe class Module1
 {
-    internal static void agr(ATL.NativeHandle* handle)
+    internal static void DestroyHandle(ATL.NativeHandle* handle)
     {
         *handle = default(ATL.NativeHandle);
     }
 
-    internal static void als(std.NativeBuffer* buffer)
+    internal static void DestroyBuffer(std.NativeBuffer* buffer)
     {
         *buffer = default(std.NativeBuffer);
     }

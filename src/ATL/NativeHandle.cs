@@ -11,7 +11,7 @@ namespace ATL
         [SpecialName]
         public static unsafe void DestructHandle(NativeHandle* handle)
         {
-            Module1.agr(handle);
+            Module1.DestroyHandle(handle);
         }
     }
 }

@@ -12,7 +12,7 @@ namespace std
         [SpecialName]
         public static unsafe void DestructBuffer(NativeBuffer* buffer)
         {
-            Module1.als(buffer);
+            Module1.DestroyBuffer(buffer);
         }
     }
 }
