@@ -161,7 +161,7 @@ namespace mach_plugin
             this.atualizar.Text = "ATUALIZAR FIRMWARE";
             this.atualizar.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
             this.atualizar.UseVisualStyleBackColor = true;
-            this.atualizar.Click += new System.EventHandler(this.button1_Click);
+            this.atualizar.Click += new System.EventHandler(this.atualizar_Click);
 
             // progressBar1
             this.progressBar1.Location = new System.Drawing.Point(152, 163);
@@ -222,7 +222,7 @@ namespace mach_plugin
 
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void atualizar_Click(object sender, EventArgs e)
         {
             System.Windows.Forms.OpenFileDialog ofd = new System.Windows.Forms.OpenFileDialog();
             ofd.Filter = "Firmware Seguro Velvevia (*.velvevia)|*.velvevia";
