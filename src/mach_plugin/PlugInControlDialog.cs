@@ -269,8 +269,8 @@ namespace mach_plugin
 
                         byte[] headerPacket = new byte[36];
                         byte[] prefix = System.Text.Encoding.ASCII.GetBytes("HDR:");
-                        Array.Copy(prefix, 0, headerPacket, 0, 4);
-                        Array.Copy(fileBytes, 0, headerPacket, 4, 32);
+                        Array.Copy(prefix, 0, headerPacket, 0, prefix.Length);
+                        Array.Copy(fileBytes, 0, headerPacket, prefix.Length, 32);
 
                         udpClient.Client.ReceiveTimeout = 3000;
                         resposta = "";
@@ -278,7 +278,7 @@ namespace mach_plugin
                         {
                             try
                             {
-                                udpClient.Send(headerPacket, 36, destino);
+                                udpClient.Send(headerPacket, headerPacket.Length, destino);
                                 data = udpClient.Receive(ref endpointRemoto);
                                 resposta = System.Text.Encoding.ASCII.GetString(data);
                             }
@@ -330,7 +330,7 @@ namespace mach_plugin
                                 int payloadOffset = 32;
 
                                 // E terminando exatamente no fim do arquivo
-                                int limiteBytes = fileBytes.Length - 32;
+                                int limiteBytes = fileBytes.Length - payloadOffset;
 
                                 int chunkSize = 1024;
                                 int pacote = 0;
@@ -373,7 +373,7 @@ namespace mach_plugin
                                     bytesEnviados = bytesEnviados + bytesParaEnviar;
                                     pacote++;
 
-                                    int percentualGravacao = (int)(((float)bytesEnviados / (float)limiteBytes) * 89.0) + 10;
+                                    int percentualGravacao = (int)(((float)bytesEnviados / limiteBytes) * 89.0) + 10;
                                     progressBar1.Value = percentualGravacao;
                                     System.Windows.Forms.Application.DoEvents();
                                 }
