@@ -47,15 +47,13 @@ public class XMLNetProfile
     public bool Load()
     {
         bool pResult = true;
-		Exception exception = null;
 
 		try {
 			profileDocument.Load(profileFileSpec);
 		}
 		catch (Exception e) when (e is XmlException || e is IOException) {
-			exception = e;
 			System.Windows.Forms.MessageBox.Show(
-				"Warning - " + exception.Message, "XMLNetProfile");
+				"Warning - " + e.Message, "XMLNetProfile");
 			pResult = false;
 		}
 		return pResult;
@@ -68,7 +66,6 @@ public class XMLNetProfile
     {
 		XmlTextWriter pXmlTextWriter = null;
         bool pResult = true;
-		XmlException exception = null;
 
 		try {
 			pXmlTextWriter = new XmlTextWriter(profileFileSpec,
@@ -78,9 +75,8 @@ public class XMLNetProfile
 			pXmlTextWriter.Close();
 		}
 		catch (XmlException e) {
-			exception = e;
 			System.Windows.Forms.MessageBox.Show(
-				"Warning - " + exception.Message, "XMLNetProfile");
+				"Warning - " + e.Message, "XMLNetProfile");
 			pResult = false;
 		}
 		return pResult;
@@ -108,8 +104,7 @@ public class XMLNetProfile
 	}
     public bool ReadBool(string entry) 
     {
-        bool result = this.ReadBool(entry, false);
-       return  result;
+        return this.ReadBool(entry, false);
 	}
 
 	/// <summary>*********************
@@ -129,8 +124,7 @@ public class XMLNetProfile
 	}
     public int ReadInt(string entry)
     { 
-        int result = this.ReadInt(entry, 0);
-        return result;
+        return this.ReadInt(entry, 0);
 	}
 
 	/// <summary>
@@ -152,8 +146,7 @@ public class XMLNetProfile
 	}
     public double ReadDouble(string entry)
     {
-        double result = this.ReadDouble(entry, 0);
-        return result;
+        return this.ReadDouble(entry, 0);
 	}
 
 	/// <summary>
@@ -177,8 +170,7 @@ public class XMLNetProfile
 	}
     public string ReadString(string entry) 
     {
-        string result = ReadString(entry, "");
-        return result;
+        return ReadString(entry, "");
     }
 
 
@@ -189,8 +181,7 @@ public class XMLNetProfile
 	/// <param name="value">Setting value</param>
     public void WriteBool(string entry, bool value)
     {
-		bool tBool = value;
-		WriteString(entry, tBool.ToString());
+		WriteString(entry, value.ToString());
 	}
 	/// <summary>
 	/// Int
@@ -198,8 +189,7 @@ public class XMLNetProfile
 	/// <param name="entry">Setting name</param>
 	/// <param name="value">Setting value</param>
 	public void WriteInt(string entry, int value) {
-		int pInt = value;
-		WriteString(entry, pInt.ToString());
+		WriteString(entry, value.ToString());
 	}
 	/// <summary>
 	/// double datatypes to XML profile.
@@ -207,8 +197,7 @@ public class XMLNetProfile
 	/// <param name="entry">Setting name</param>
 	/// <param name="value">Setting value</param>
 	public void WriteDouble(string entry, double value) {
-		double pDouble = value;
-		WriteString(entry, pDouble.ToString(CultureInfo.InvariantCulture));
+		WriteString(entry, value.ToString(CultureInfo.InvariantCulture));
 	}
 	/// <summary>
 	/// Strings are the foundational datatype in XML profiles;
