@@ -13,8 +13,7 @@ namespace c
 
         protected ModuleLoadExceptionHandlerException(SerializationInfo info, StreamingContext context) : base(info, context)
         {
-            Type typeFromHandle = typeof(Exception);
-            this.NestedException = (Exception)info.GetValue("NestedException", typeFromHandle);
+            this.NestedException = (Exception)info.GetValue("NestedException", typeof(Exception));
         }
 
         public ModuleLoadExceptionHandlerException(string message, Exception innerException, Exception nestedException) : base(message, innerException)
@@ -36,42 +35,38 @@ namespace c
 
         public override string ToString()
         {
-            string text;
+            string innerText;
             if (base.InnerException != null)
             {
-                text = base.InnerException.ToString();
+                innerText = base.InnerException.ToString();
             }
             else
             {
-                text = string.Empty;
+                innerText = string.Empty;
             }
-            string text2;
+            string nestedText;
             if (this.NestedException != null)
             {
-                text2 = this.NestedException.ToString();
+                nestedText = this.NestedException.ToString();
             }
             else
             {
-                text2 = string.Empty;
+                nestedText = string.Empty;
             }
-            string result = string.Format(ModuleLoadExceptionHandlerException.formatString, new object[]
+            return string.Format(ModuleLoadExceptionHandlerException.formatString, new object[]
             {
                 base.GetType(),
                 this.Message ?? string.Empty,
-                text ?? string.Empty,
-                text2 ?? string.Empty
+                innerText ?? string.Empty,
+                nestedText ?? string.Empty
             });
-            GC.KeepAlive(this);
-            return result;
         }
 
         [SecurityCritical]
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             base.GetObjectData(info, context);
-            Type typeFromHandle = typeof(Exception);
-            Exception nestedException = this.NestedException;
-            info.AddValue("NestedException", nestedException, typeFromHandle);
+            info.AddValue("NestedException", this.NestedException, typeof(Exception));
         }
     }
 }
