@@ -76,14 +76,14 @@ static class Ui
     public static string Profile()
     {
         string profile = Path.GetTempFileName();
-        File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "profile.xml"), profile, true);
+        File.Copy(Path.Combine(Path.GetDirectoryName(typeof(Ui).Assembly.Location), "profile.xml"), profile, true);
         return profile;
     }
 
     /// <summary>Starts the board stand-in and waits until it listens.</summary>
     public static Process Board(string serial, string flashFile)
     {
-        ProcessStartInfo start = new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Board.exe"), serial + " " + flashFile);
+        ProcessStartInfo start = new ProcessStartInfo(Path.Combine(Path.GetDirectoryName(typeof(Ui).Assembly.Location), "Board.exe"), serial + " " + flashFile);
         start.UseShellExecute = false;
         start.RedirectStandardOutput = true;
         Process board = Process.Start(start);
