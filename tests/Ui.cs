@@ -11,6 +11,9 @@ using System.Windows.Forms;
 /// </summary>
 static class Ui
 {
+    /// <summary>The folder of the test assembly, where profile.xml and Board.exe are copied.</summary>
+    static readonly string Folder = Path.GetDirectoryName(typeof(Ui).Assembly.Location);
+
     /// <summary>
     /// Runs modal, handing each form that opens to answer once; message boxes
     /// are closed and their captions returned.
@@ -76,14 +79,14 @@ static class Ui
     public static string Profile()
     {
         string profile = Path.GetTempFileName();
-        File.Copy(Path.Combine(Path.GetDirectoryName(typeof(Ui).Assembly.Location), "profile.xml"), profile, true);
+        File.Copy(Path.Combine(Folder, "profile.xml"), profile, true);
         return profile;
     }
 
     /// <summary>Starts the board stand-in and waits until it listens.</summary>
     public static Process Board(string serial, string flashFile)
     {
-        ProcessStartInfo start = new ProcessStartInfo(Path.Combine(Path.GetDirectoryName(typeof(Ui).Assembly.Location), "Board.exe"), serial + " " + flashFile);
+        ProcessStartInfo start = new ProcessStartInfo(Path.Combine(Folder, "Board.exe"), serial + " " + flashFile);
         start.UseShellExecute = false;
         start.RedirectStandardOutput = true;
         Process board = Process.Start(start);
